@@ -1,0 +1,9 @@
+namespace Bundle.UI
+{
+    public enum FeatureDisplayType
+    {
+        Hidden,
+        Expand,
+        Collapse
+    }
+}

@@ -1,0 +1,13 @@
+namespace Bundle.UI
+{
+    public enum InstallationState
+    {
+        Initializing,
+        DetectedAbsent,
+        DetectedPresent,
+        DetectedNewer,
+        Applying,
+        Applied,
+        Failed
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bundle.UI
+{
+    public enum InstallationType
+    {
+        Default,
+        Custom
+    }
+}

@@ -1,0 +1,10 @@
+namespace Bundle.UI
+{
+    public enum PackageType
+    {
+        EXE,
+        MSI,
+        MSP,
+        MSU
+    }
+}

@@ -1,0 +1,12 @@
+namespace Bundle.UI
+{
+	public class SelectFeaturesPageViewModel : InstallerPageViewModel
+	{
+		public SelectFeaturesPageViewModel(
+			IInstallerViewModel installer)
+			: base(
+				WizardPage.SelectFeatures.ToString(),
+				installer)
+		{ }
+	}
+}
