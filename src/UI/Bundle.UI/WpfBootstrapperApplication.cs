@@ -11,6 +11,8 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
 
+[assembly: BootstrapperApplication(typeof(Bundle.UI.WpfBootstrapperApplication))]
+
 namespace Bundle.UI
 {
     public class WpfBootstrapperApplication : BootstrapperApplication, IUIInteractionService

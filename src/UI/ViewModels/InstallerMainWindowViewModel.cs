@@ -139,7 +139,7 @@ namespace Bundle.UI
 					InstallByDefault = installByDefault,
 					IsExpanded = packageFeature.DisplayType == FeatureDisplayType.Expand,
 					IsEnabled = isEnabled,
-					IsVisible = packageFeature.DisplayType != FeatureDisplayType.None,
+					IsVisible = packageFeature.DisplayType != FeatureDisplayType.Hidden,
 				};
 				feature.PropertyChanged += OnFeaturePropertyChanged;
 
@@ -303,8 +303,8 @@ namespace Bundle.UI
 					State = ea.Installed ? InstallationState.DetectedPresent : InstallationState.DetectedAbsent;
 
 					WizardPage page = ea.Installed
-										? WizardPage.Maintenance
-										: WizardPage.Install;
+										? WizardPage.ModifySettings
+										: WizardPage.InstallSettings;
 
 					Wizard.SelectPage(page.ToString());
 				});

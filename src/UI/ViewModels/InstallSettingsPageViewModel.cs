@@ -1,0 +1,9 @@
+namespace Bundle.UI
+{
+	public class InstallSettingsPageViewModel : InstallerPageViewModel
+	{
+		public InstallSettingsPageViewModel(IInstallerViewModel installer)
+			: base(WizardPage.InstallSettings.ToString(), installer)
+		{ }
+	}
+}

@@ -1,0 +1,9 @@
+namespace Bundle.UI
+{
+	public class ModifySettingsPageViewModel : InstallerPageViewModel
+	{
+		public ModifySettingsPageViewModel(IInstallerViewModel installer)
+			: base(WizardPage.ModifySettings.ToString(), installer)
+		{ }
+	}
+}
