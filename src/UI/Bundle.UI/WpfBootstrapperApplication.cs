@@ -27,6 +27,7 @@ namespace Bundle.UI
 
         private MetroWindow _installerMainWindow;
         private IntPtr _installerMainWindowHandle;
+        private int _exitCode;
 
 
         protected override void Run()
@@ -56,7 +57,7 @@ namespace Bundle.UI
                 Engine.Plan(Command.Action);
                 _resetEvent.WaitOne();
             }
-            Engine.Quit(0);
+            Engine.Quit(_exitCode);
             Engine.Log(LogLevel.Standard, "Exiting bootstrapper.");
         }
 
@@ -146,6 +147,7 @@ namespace Bundle.UI
             }
             else
             {
+                _exitCode = args.Status;
                 Exit();
             }
         }
@@ -153,6 +155,7 @@ namespace Bundle.UI
         protected override void OnApplyComplete(ApplyCompleteEventArgs args)
         {
             base.OnApplyComplete(args);
+            _exitCode = args.Status;
             Exit();
         }
 
