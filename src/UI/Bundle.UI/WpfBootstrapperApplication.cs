@@ -105,8 +105,8 @@ namespace Bundle.UI
             if (engine.StringVariables.Contains(cRuntimeVersion))
             {
                 var requiredVersion = new Version(engine.StringVariables[cRuntimeVersion]);
-                SetRuntimeInstalledVariable(engine, "DotNetRuntime_Installed", "Microsoft.NETCore.App", requiredVersion);
-                SetRuntimeInstalledVariable(engine, "AspNetCoreRuntime_Installed", "Microsoft.AspNetCore.App", requiredVersion);
+                SetRuntimeInstalledVariable(engine, "DotNetRuntime_Installed", DotNetCoreInstallationHelper.NetCoreRuntime, requiredVersion);
+                SetRuntimeInstalledVariable(engine, "AspNetCoreRuntime_Installed", DotNetCoreInstallationHelper.AspNetCoreRuntime, requiredVersion);
             }
         }
 
